@@ -49,7 +49,7 @@ namespace CSFSLaunch2
 		private System.Windows.Forms.TextBox callsign;
 		private String m_SquawkboxPath;
 		private FSDirectPlay m_directPlay;
-		private String m_SBRelayPath;
+		private String m_SBRelayPath = "";
 		private System.Windows.Forms.Label label13;
 		private System.Windows.Forms.ComboBox sbPlane;
 		/// <summary>
@@ -199,6 +199,7 @@ namespace CSFSLaunch2
 			// 
 			this.menuItem5.Index = 3;
 			this.menuItem5.Text = "E&xit";
+			this.menuItem5.Click += new System.EventHandler(this.OnExit);
 			// 
 			// label3
 			// 
@@ -882,7 +883,7 @@ namespace CSFSLaunch2
 			br.Write(this.callsign.Text);
 			br.Write(this.airport.Text);
 			br.Write(this.gates.SelectedIndex);
-			br.Write(this.ctrlTime.Value.ToLongDateString());
+			br.Write(this.ctrlTime.Value.ToString());
 			br.Write(this.baseFlight.Text);
 			br.Write(this.replaceComments.Text);
 			br.Write(this.replaceRoute.Text);
@@ -905,13 +906,14 @@ namespace CSFSLaunch2
 			// airport.Text first refills the gate list through OnICAOChanged, so the gate index
 			// that follows is applied to the new list.
 			this.gates.SelectedIndex = br.ReadInt32();
-			// The time was saved with ToLongDateString, which holds only the date, so after a load
-			// the hour and minute are always midnight.
 			this.ctrlTime.Value = System.DateTime.Parse(br.ReadString());
 			this.baseFlight.Text = br.ReadString();
 			this.replaceComments.Text = br.ReadString();
-			this.replaceRoute.Text = br.ReadString();
+			string route = br.ReadString();
 			this.plnDest.Text = br.ReadString();
+			// Setting the destination fills the route from its plan file, so the saved route is
+			// set after it.
+			this.replaceRoute.Text = route;
 			this.sbPlane.SelectedIndex = br.ReadInt32();
 			br.Close();
 			fs.Close();
@@ -921,6 +923,11 @@ namespace CSFSLaunch2
 		{
 			saveSituationDlg.InitialDirectory = System.IO.Path.GetDirectoryName(Application.ExecutablePath);
 			saveSituationDlg.ShowDialog();
+		}
+
+		private void OnExit(object sender, System.EventArgs e)
+		{
+			this.Close();
 		}
 
 		private void btnNow_Click(object sender, System.EventArgs e)
