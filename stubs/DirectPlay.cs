@@ -9,7 +9,7 @@ namespace Microsoft.DirectX.DirectPlay
 {
 	public class Address
 	{
-		public static readonly Guid ServiceProviderTcpIp = new Guid("ebfe7ba0-628d-11d2-ae0f-006097b01411");
+		public static readonly Guid ServiceProviderTcpIp = Guid.NewGuid();
 
 		public string Hostname;
 		public int Port;
