@@ -14,7 +14,8 @@ namespace CSFSLaunch2
 public class FSDirectPlay
 {
     /// <summary>
-    /// Attempt limits for AttemptToFindWindow and for the untitled-window search in StartSBThread.
+    /// Attempt limits for AttemptToFindWindow, and for the untitled-window search and the plan's Open
+    /// dialog in StartSBThread.
     /// </summary>
     private const int MAX_TRIES = 50;
     private const int MAX_SB_TRIES = 20;
@@ -259,9 +260,14 @@ public class FSDirectPlay
                 return;
 
 	        // Keeps entering the plan path and pressing OK for as long as a window titled "Open"
-	        // still exists, waiting nTimeout * 2 before each attempt. If the dialog never closes,
-	        // this loop never ends.
+	        // still exists, waiting nTimeout * 2 before each attempt. If the dialog is still open
+	        // after more than MAX_SB_TRIES attempts, the thread reports it and stops.
+	        tries = 0;
 	        while (OpenWnd != IntPtr.Zero) {
+	            if (tries++ > MAX_SB_TRIES) {
+	                MessageBox.Show("Could not open the flight plan: " + this.planpath);
+	                return;
+	            }
     	        Thread.Sleep(this.nTimeout * 2);
         	    IntPtr OpenEdit = GetDlgItem(OpenWnd, 1152);
             	IntPtr OpenOk = GetDlgItem(OpenWnd, 1);

@@ -277,12 +277,12 @@ namespace CSFSLaunch2
 			// 
 			// loadSituationDlg
 			// 
-			this.loadSituationDlg.Filter = "FSLauncher Situation|*.lnc|All Files|*.*\"";
+			this.loadSituationDlg.Filter = "FSLauncher Situation|*.lnc|All Files|*.*";
 			this.loadSituationDlg.FileOk += new System.ComponentModel.CancelEventHandler(this.OnLoadSituationOK);
 			// 
 			// saveSituationDlg
 			// 
-			this.saveSituationDlg.Filter = "FSLauncher Situation|*.lnc|All Files|*.*\"";
+			this.saveSituationDlg.Filter = "FSLauncher Situation|*.lnc|All Files|*.*";
 			this.saveSituationDlg.FileOk += new System.ComponentModel.CancelEventHandler(this.OnSaveSituationOK);
 			// 
 			// chkStartSB
@@ -317,7 +317,7 @@ namespace CSFSLaunch2
 			// 
 			// findSBRelayDlg
 			// 
-			this.findSBRelayDlg.Filter = "SBRelay.exe|SBRelay.exe|All Files|*.*\"";
+			this.findSBRelayDlg.Filter = "SBRelay.exe|SBRelay.exe|All Files|*.*";
 			// 
 			// label6
 			// 
@@ -531,11 +531,14 @@ namespace CSFSLaunch2
 			if (m_SBRelayPath.Length == 0 ||
 				File.Exists(m_SBRelayPath) == false)
 			{
-				// If the relay dialog is cancelled, m_SBRelayPath is left unchanged.
+				// If the relay dialog is cancelled, m_SBRelayPath is left unchanged, and the launch
+				// stops unless the relay is already running.
 				findSBRelayDlg.Title = "Please locate SBRelay12.exe (You will have to do this only once)";
 				findSBRelayDlg.Filter = "SBRelay12.exe|SBRelay12.exe|All Files|*.*";
 				if (findSBRelayDlg.ShowDialog() == DialogResult.OK)
 					m_SBRelayPath = findSBRelayDlg.FileName;
+				else if (Process.GetProcessesByName("SBRelay12").Length == 0)
+					return;
 			}
 
 			if (this.baseFlight.Text.Length == 0)
@@ -547,6 +550,12 @@ namespace CSFSLaunch2
 			if (File.Exists(this.baseFlight.Text) == false)
 			{
 				MessageBox.Show("Base flight not found, it might have been removed", "Base Flight Not Found", MessageBoxButtons.OK, MessageBoxIcon.Error);
+				return;
+			}
+
+			if (this.airport.Text.Length > 0 && this.gates.SelectedItem == null)
+			{
+				MessageBox.Show("Gate not selected", "Missing Items", MessageBoxButtons.OK, MessageBoxIcon.Error);
 				return;
 			}
 

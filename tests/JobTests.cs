@@ -35,6 +35,28 @@ namespace CSFSLaunch2.Tests
 			return form;
 		}
 
+		/// <summary>
+		/// Answers the next dialog that opens, as its user would, with the given button. The timer
+		/// stops once it has answered.
+		/// </summary>
+		static Timer Answer(DialogResult result)
+		{
+			Timer timer = new Timer();
+			timer.Interval = 100;
+			timer.Tick += delegate
+			{
+				foreach (Form dialog in Application.OpenForms)
+					if (dialog.Modal)
+					{
+						timer.Stop();
+						dialog.DialogResult = result;
+						return;
+					}
+			};
+			timer.Start();
+			return timer;
+		}
+
 		static T Get<T>(MainForm form, string name)
 		{
 			return (T)typeof(MainForm).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
@@ -217,6 +239,22 @@ namespace CSFSLaunch2.Tests
 			string cfg = File.ReadAllText(Path.Combine(Child.Dir, "config/Microsoft/FS9/FS9.cfg"));
 			Assert.Contains("SITUATION=" + Child.Dir + "\\Flight Simulator Files\\GeneratedFlight", cfg);
 			Assert.Contains("DAL123", lobby.ToString());
+
+			// An airport with no gates stops the launch with a message; cancelling the dialog that
+			// asks for the relay, which isn't running, stops it too.
+			string generated = Path.Combine(flights, "GeneratedFlight.flt");
+			File.Delete(generated);
+			Type(form, "airport", "KXYZ");
+			Type(form, "plnDest", "");
+			Timer answer = Answer(DialogResult.OK);
+			Get<Button>(form, "btnLaunchFS").PerformClick();
+			Assert.False(answer.Enabled);
+			key.DeleteValue("SBRelayPath");
+			form = Start();
+			answer = Answer(DialogResult.Cancel);
+			Get<Button>(form, "btnLaunchFS").PerformClick();
+			Assert.False(answer.Enabled);
+			Assert.False(File.Exists(generated));
 		}
 	}
 }
