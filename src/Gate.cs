@@ -14,8 +14,7 @@ namespace CSFSLaunch2
 		public Gate(string name, string data)
 		{
 			this.name = name;
-			string s = data;
-			string[] sArray = s.Split(new Char [] {'|'}) ;
+			string[] sArray = data.Split(new Char [] {'|'}) ;
 			lat = sArray[0];
 			lon = sArray[1];
 			heading = sArray[2];
