@@ -270,7 +270,7 @@ public class FSDirectPlay
 	            }
     	        Thread.Sleep(this.nTimeout * 2);
         	    IntPtr OpenEdit = GetDlgItem(OpenWnd, 1152);
-            	IntPtr OpenOk = GetDlgItem(OpenWnd, 1);
+            	IntPtr OpenOk = GetDlgItem(OpenWnd, IDOK);
 
 	            SendMessage(OpenEdit, WM_SETTEXT, 0, this.planpath);
 			    SendMessage(OpenEdit, WM_KEYDOWN, VK_RETURN, 0);
