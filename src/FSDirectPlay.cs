@@ -59,8 +59,8 @@ public class FSDirectPlay
     /// </summary>
     ~FSDirectPlay()
     {
-        if (connectioninfo != 0) {
-            this.theClient.ReleaseApplication(connectioninfo);
+        if (connectionHandle != 0) {
+            this.theClient.ReleaseApplication(connectionHandle);
         }
     }
 
@@ -87,7 +87,7 @@ public class FSDirectPlay
 
         // Waits up to 120000 ms (two minutes) for the simulator to start. The returned handle is
         // kept so it can be released later, either in StartSBThread or in the finalizer.
-        this.connectioninfo = this.theClient.ConnectApplication( info, 120000, this );
+        this.connectionHandle = this.theClient.ConnectApplication( info, 120000, this );
         return;
     }
 
@@ -331,8 +331,8 @@ public class FSDirectPlay
 
         //#############  FLIGHT IS AT TIME 0  ########################
         //NOW close the DP connection
-        this.theClient.ReleaseApplication(this.connectioninfo);
-        this.connectioninfo = 0;
+        this.theClient.ReleaseApplication(this.connectionHandle);
+        this.connectionHandle = 0;
 
         Thread.Sleep(this.nTimeout/2);
         //########### NOW connect via local network ##################
@@ -390,7 +390,7 @@ public class FSDirectPlay
     public static extern IntPtr GetDlgItem(IntPtr hDlg, int nDialogItemID);
 
     Microsoft.DirectX.DirectPlay.Lobby.Client theClient;
-    int connectioninfo = 0;
+    int connectionHandle = 0;
   	/// <summary>
   	/// Base delay in milliseconds. The steps wait multiples and halves of it.
   	/// </summary>
